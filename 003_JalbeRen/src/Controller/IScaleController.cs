@@ -1,6 +1,6 @@
 /*
  * Contract for a controller of one scale: it exposes the scale's display, connection and details,
- * a settable connection string, keep-alive switching, and forwarding of clicks and keys.
+ * a settable connection string, keep-alive switching, forwarding of clicks and keys, and the factory access switch.
  */
 using System;
 
@@ -19,6 +19,7 @@ namespace JalbeRen.Controller
         void KeepConnAlive(bool flag);
         void PressButton(System.Drawing.Point clickPoint, System.Drawing.Size imageSize);
         void KeyboardEvent(int keyValue, bool upDown);
+        System.Threading.Tasks.Task<bool> ChangeFactoryAccess(bool flag);
     }
 
 }

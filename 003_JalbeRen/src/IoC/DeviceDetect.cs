@@ -427,7 +427,7 @@ namespace JalbeRen.IoC
                         {
                             try
                             {
-                                var data = Encoding.UTF8.GetString(connection.Ask(Encoding.UTF8.GetBytes("WINFO\r\n"), timeout: TimeSpan.FromMilliseconds(isLongTimeOut ? 2000 : 300)).GetAwaiter().GetResult());
+                                var data = Encoding.UTF8.GetString(connection.Ask(Encoding.UTF8.GetBytes("WINFO\r\n"), null, TimeSpan.FromMilliseconds(isLongTimeOut ? 2000 : 300)).GetAwaiter().GetResult());
                                 // Requires WINFO followed on the same line by > and CR LF, so a
                                 // reply cut off before its end fails and the request is retried.
                                 if (Regex.IsMatch(data, "WINFO.*\\>\\r\\n"))
@@ -475,7 +475,7 @@ namespace JalbeRen.IoC
                     {
                         try
                         {
-                            var response = Encoding.UTF8.GetString(connection.Ask(Encoding.UTF8.GetBytes("COMMDEF"), timeout: TimeSpan.FromMilliseconds(isLongTimeOut ? 3000 : 300)).GetAwaiter().GetResult());
+                            var response = Encoding.UTF8.GetString(connection.Ask(Encoding.UTF8.GetBytes("COMMDEF"), null, TimeSpan.FromMilliseconds(isLongTimeOut ? 3000 : 300)).GetAwaiter().GetResult());
                             if (!String.IsNullOrEmpty(response))
                             {
                                 result = connString;
@@ -517,7 +517,7 @@ namespace JalbeRen.IoC
                         {
                             for (int i = 0; i < 3; i++)
                             {
-                                var response = Encoding.UTF8.GetString(connection.Ask(Encoding.UTF8.GetBytes("SI\r\n"), timeout: TimeSpan.FromMilliseconds(2500)).GetAwaiter().GetResult());
+                                var response = Encoding.UTF8.GetString(connection.Ask(Encoding.UTF8.GetBytes("SI\r\n"), null, TimeSpan.FromMilliseconds(2500)).GetAwaiter().GetResult());
                                 if (!String.IsNullOrEmpty(response) && response.Contains("SI"))
                                 {
                                     result = connString;

@@ -51,6 +51,8 @@ namespace JalbeRen.View
                     e.Value = this.RestoreBounds.Size;
             };
             bindingSourceApp.DataSource = AppController;            
+            // Mono drops a DataMember that the parent source could not resolve before it had data.
+            bindingSourceLayout.DataMember = nameof(IAppController.Layout);
             saveFileDialogScreenShoot.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
             MainForm.Instance = this;
         }

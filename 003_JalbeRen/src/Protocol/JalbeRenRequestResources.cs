@@ -1,0 +1,10 @@
+namespace JalbeRen.Protocol
+{
+    public class JalbeRenRequestResources : JalbeRenFrame
+    {
+        public JalbeRenRequestResources()
+        {
+            ID = NextCounter();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace JalbeRen.Protocol
+{
+    public class JalbeRenResponse : JalbeRenFrame
+    {
+        public JalbeRenFrame REQUEST { get; set; }
+    }
+}

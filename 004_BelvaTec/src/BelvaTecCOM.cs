@@ -153,8 +153,10 @@ namespace BelvaTec
             // A null or empty message returns false without writing.
             if (IsConnected && message?.Length > 0)
             {
-                // The token is passed to the write, so a cancelled token can abort it.
-                await SerialPort.BaseStream.WriteAsync(message, 0, message.Length, token);
+                // A synchronous write on a worker: where the port's stream has no asynchronous
+                // write of its own (Mono), WriteAsync would wait for the pending read of Listen.
+                var port = SerialPort;
+                await Task.Run(() => port.BaseStream.Write(message, 0, message.Length), token);
                 return true;
             }
             return false;

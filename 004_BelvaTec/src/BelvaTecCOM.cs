@@ -107,7 +107,9 @@ namespace BelvaTec
                 await Disconnect(token);
                 // Stores the parsed values in one normalized form.
                 this.connectionstring = string.Format("{0};{1};{2};{3};{4}", portname, baudrate, parity, databits, stopbits);
-                var port = new SerialPort(portname, baudrate, parity, databits, stopbits);
+                // A finite read timeout ends the pending read of a port that has been closed, which
+                // otherwise (Mono) keeps waiting on the device; Listen reads on after a timeout.
+                var port = new SerialPort(portname, baudrate, parity, databits, stopbits) { ReadTimeout = 1000 };
                 // May throw the documented access and state exceptions.
                 port.Open();
                 if (port.IsOpen)
@@ -192,6 +194,10 @@ namespace BelvaTec
                             // The next read starts only after this copy, so one read at a time
                             // uses buffer.
                             if (p == SerialPort) Listen(p);
+                        }
+                        catch (TimeoutException)
+                        {
+                            if (state.AsyncState == SerialPort) Listen(SerialPort);
                         }
                         catch (Exception) { }
                     }, port);

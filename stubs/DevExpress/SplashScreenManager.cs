@@ -62,7 +62,7 @@ namespace DevExpress.XtraSplashScreen
             form = null;
             if (shown == null) return;
             await Task.Delay(ClosingDelay);
-            OnUiThread(shown.Close);
+            parent.BeginInvoke(new Action(shown.Dispose));
         }
 
         private void OnUiThread(Action action)

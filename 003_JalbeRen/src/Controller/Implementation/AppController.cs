@@ -9,6 +9,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 
 namespace JalbeRen.Controller.Implementation
 {
@@ -63,7 +64,10 @@ namespace JalbeRen.Controller.Implementation
 
         public string VersionInfo => typeof(AppController).Assembly.GetName().Version.ToString(3);
 
-        public void KeyboardEvent(int keyValue, bool upDown) => CurrentScale?.KeyboardEvent(keyValue, upDown);
+        /// <summary>
+        /// Only the key code goes on: Mono's KeyEventArgs.KeyValue also carries the modifier bits.
+        /// </summary>
+        public void KeyboardEvent(int keyValue, bool upDown) => CurrentScale?.KeyboardEvent(keyValue & (int)Keys.KeyCode, upDown);
 
         private void NotifyChange([CallerMemberName] string name = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
     }

@@ -36,9 +36,9 @@ namespace JalbeRen.View
         {
             if (ctrl == null)
                 throw new ArgumentNullException(nameof(ctrl));
-            AppController = ctrl;
-            Thread.CurrentThread.CurrentUICulture = AppController.Language;
+            Thread.CurrentThread.CurrentUICulture = ctrl.Language;
             InitializeComponent();
+            AppController = ctrl;
             WindowState = AppController.Layout.WindowState;
             DataBindings[nameof(this.Location)].Parse += (s, e) =>
             {

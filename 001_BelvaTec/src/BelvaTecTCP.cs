@@ -194,8 +194,9 @@ namespace BelvaTec
                             ReportReceivedData(buffer.Take(count).ToArray());
 
                             // Re-arms only while this client is still current, so a replaced or
-                            // disconnected client ends its loop.
-                            if (tcp == TcpClient) Listen(tcp);
+                            // disconnected client ends its loop, and not after the end of the
+                            // stream (0 bytes), which would read again at once without end.
+                            if (tcp == TcpClient && count > 0) Listen(tcp);
                         }
                         catch (Exception) { }
 

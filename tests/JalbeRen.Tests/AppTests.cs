@@ -1,0 +1,52 @@
+using JalbeRen.Controller.Implementation;
+using JalbeRen.Properties;
+using JalbeRen.View;
+using System.Drawing;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace JalbeRen.Tests
+{
+    public class AppTests
+    {
+        [Fact]
+        public void AppController_KeepsLanguageAndLayoutInTheSettings()
+        {
+            var controller = new AppController { Language = new CultureInfo("pl") };
+            controller.Layout.WindowSize = new Size(640, 400);
+            Settings.Default.Save();
+            Settings.Default.Reload();
+            Assert.Equal("pl", new AppController().Language.Name);
+            Assert.Equal(new Size(640, 400), new AppController().Layout.WindowSize);
+            controller.Language = new CultureInfo("en");
+            Settings.Default.Save();
+        }
+
+        [Fact]
+        public void MainForm_OpensInTheControllersLanguage()
+        {
+            var controller = new AppController { Language = new CultureInfo("pl") };
+            var culture = Thread.CurrentThread.CurrentUICulture;
+            try
+            {
+                using (var form = new MainForm(controller))
+                {
+                    form.Show();
+                    Application.DoEvents();
+                    var items = form.ContextMenuStrip.Items.Cast<ToolStripMenuItem>().ToList();
+                    Assert.Equal(new[] { "Przywróć proporcje", "Zrzut ekranu", "Język", "Połączenie" }, items.Select(x => x.Text));
+                    Assert.Equal(new[] { "Rozłącz", "Połącz" }, items[3].DropDownItems.Cast<ToolStripItem>().Select(x => x.Text));
+                    form.Close();
+                }
+            }
+            finally
+            {
+                controller.Language = new CultureInfo("en");
+                Thread.CurrentThread.CurrentUICulture = culture;
+            }
+        }
+    }
+}

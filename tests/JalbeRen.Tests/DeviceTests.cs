@@ -1,0 +1,105 @@
+using BelvaTec;
+using JalbeRen.Controller;
+using JalbeRen.Controller.Implementation;
+using JalbeRen.IoC;
+using JalbeRen.Model.Implementation;
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace JalbeRen.Tests
+{
+    /// <summary>
+    /// Against the stand-in terminals and hub (stubs/Terminal), which the README's test command
+    /// starts: a serial "PS R" on /dev/ttyUSB0, a LAN "4 R" and a hub with one "8 R".
+    /// </summary>
+    public class DeviceTests
+    {
+        static T WaitFor<T>(Func<T> value, Func<T, bool> done, int seconds = 10)
+        {
+            for (int i = 0; i < seconds * 10 && !done(value()); i++) Thread.Sleep(100);
+            return value();
+        }
+
+        [Fact]
+        public void DetectLocalDevices_FindsTheSerialTerminal()
+        {
+            var scale = Assert.Single(DeviceDetect.DetectLocalDevices());
+            Assert.StartsWith("/dev/ttyUSB0;", scale.ConnectionString);
+            Assert.IsType<ASRDisplay>(scale.Display);
+            Assert.Equal("PS R", scale.Info.DEVICE_NAME);
+            scale.Dispose();
+        }
+
+        [Fact]
+        public void DefaultPortParameters_AreFoundOnTheSerialPort()
+        {
+            Assert.StartsWith("/dev/ttyUSB0;", DeviceDetect.DetectAndSetDefaultParamsPortCOM());
+            Assert.Equal("/dev/ttyUSB0;4800;None;8;One", DeviceDetect.ConfirmAfterSetDefaultParamsPortCOM());
+        }
+
+        [Fact]
+        public void Detect_GivesNullForAnUnrecognisedString()
+        {
+            Assert.Null(DeviceDetect.Detect("not a connection", false));
+        }
+
+        [Fact]
+        public void LanTerminal_ShowsItsDisplayTakesKeysAndFactoryAccess()
+        {
+            var scale = Assert.Single(DeviceDetect.DetectLanDevices());
+            Assert.IsType<RScaleController>(scale);
+            Assert.IsType<R4Display>(scale.Display);
+            scale.KeepConnAlive(true);
+            try
+            {
+                var shown = WaitFor(() => scale.Display.DisplayState as byte[], x => x.Any(b => b != 0));
+                Assert.Contains(shown, b => b != 0);
+                scale.PressButton(new Point(193, 260), scale.Display.DefaultSize); // KEY_ZERO, 512
+                var digits = WaitFor(() => scale.Display.DisplayState as byte[], x => x[3] == 0xB5);
+                Assert.Equal(new byte[] { 0xB5, 0x06, 0xE3 }, digits.Skip(3).Take(3)); // "512"
+                Assert.True(scale.ChangeFactoryAccess(true).Result);
+                Assert.True(scale.ChangeFactoryAccess(false).Result);
+            }
+            finally
+            {
+                scale.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ChangeFactoryAccess_IsFalseWhenTheTerminalIsGone()
+        {
+            using (var scale = new RScaleController(new R4Display(), new BelvaTecTCP("127.0.0.1:1"), new ScaleInfo()))
+            {
+                scale.KeepConnAlive(true);
+                Assert.False(scale.ChangeFactoryAccess(true).Result);
+            }
+        }
+
+        [Fact]
+        public void HubDevice_ShowsTheDisplayThatTheHubPushes()
+        {
+            var scale = Assert.Single(DeviceDetect.DetectJalbeRenBOXDevices());
+            Assert.IsType<WSScaleController>(scale);
+            Assert.EndsWith("/JalbeRenBOX/1", scale.ConnectionString);
+            Assert.Equal("8 R", scale.Info.DEVICE_NAME);
+            scale.KeepConnAlive(true);
+            try
+            {
+                var svg = WaitFor(() => scale.Display.DisplayState as string, x => x != null);
+                Assert.StartsWith("<svg", svg);
+                Assert.NotNull(scale.Display.SVGDisplay(200, 60));
+                Assert.True(scale.ChangeFactoryAccess(true).Result);
+                Assert.Contains("FACTORY", WaitFor(() => scale.Display.DisplayState as string, x => x.Contains("FACTORY")));
+                Assert.True(scale.ChangeFactoryAccess(false).Result);
+            }
+            finally
+            {
+                scale.Dispose();
+            }
+        }
+    }
+}

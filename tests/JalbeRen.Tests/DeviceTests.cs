@@ -7,6 +7,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace JalbeRen.Tests
@@ -47,7 +48,7 @@ namespace JalbeRen.Tests
         }
 
         [Fact]
-        public void LanTerminal_ShowsItsDisplayTakesKeysAndFactoryAccess()
+        public async Task LanTerminal_ShowsItsDisplayTakesKeysAndFactoryAccess()
         {
             var scale = Assert.Single(DeviceDetect.DetectLanDevices());
             Assert.IsType<RScaleController>(scale);
@@ -60,8 +61,8 @@ namespace JalbeRen.Tests
                 scale.PressButton(new Point(193, 260), scale.Display.DefaultSize); // KEY_ZERO, 512
                 var digits = WaitFor(() => scale.Display.DisplayState as byte[], x => x[3] == 0xB5);
                 Assert.Equal(new byte[] { 0xB5, 0x06, 0xE3 }, digits.Skip(3).Take(3)); // "512"
-                Assert.True(scale.ChangeFactoryAccess(true).Result);
-                Assert.True(scale.ChangeFactoryAccess(false).Result);
+                Assert.True(await scale.ChangeFactoryAccess(true));
+                Assert.True(await scale.ChangeFactoryAccess(false));
             }
             finally
             {
@@ -70,17 +71,17 @@ namespace JalbeRen.Tests
         }
 
         [Fact]
-        public void ChangeFactoryAccess_IsFalseWhenTheTerminalIsGone()
+        public async Task ChangeFactoryAccess_IsFalseWhenTheTerminalIsGone()
         {
             using (var scale = new RScaleController(new R4Display(), new BelvaTecTCP("127.0.0.1:1"), new ScaleInfo()))
             {
                 scale.KeepConnAlive(true);
-                Assert.False(scale.ChangeFactoryAccess(true).Result);
+                Assert.False(await scale.ChangeFactoryAccess(true));
             }
         }
 
         [Fact]
-        public void HubDevice_ShowsTheDisplayThatTheHubPushes()
+        public async Task HubDevice_ShowsTheDisplayThatTheHubPushes()
         {
             var scale = Assert.Single(DeviceDetect.DetectJalbeRenBOXDevices());
             Assert.IsType<WSScaleController>(scale);
@@ -92,9 +93,9 @@ namespace JalbeRen.Tests
                 var svg = WaitFor(() => scale.Display.DisplayState as string, x => x != null);
                 Assert.StartsWith("<svg", svg);
                 Assert.NotNull(scale.Display.SVGDisplay(200, 60));
-                Assert.True(scale.ChangeFactoryAccess(true).Result);
+                Assert.True(await scale.ChangeFactoryAccess(true));
                 Assert.Contains("FACTORY", WaitFor(() => scale.Display.DisplayState as string, x => x.Contains("FACTORY")));
-                Assert.True(scale.ChangeFactoryAccess(false).Result);
+                Assert.True(await scale.ChangeFactoryAccess(false));
             }
             finally
             {

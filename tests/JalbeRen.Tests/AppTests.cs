@@ -1,4 +1,6 @@
+using BelvaTec;
 using JalbeRen.Controller.Implementation;
+using JalbeRen.Model.Implementation;
 using JalbeRen.Properties;
 using JalbeRen.View;
 using System.Drawing;
@@ -25,10 +27,25 @@ namespace JalbeRen.Tests
             Settings.Default.Save();
         }
 
+        static RScaleController OfflineScale() => new RScaleController(new ASRDisplay(), new BelvaTecTCP("127.0.0.1:1"), new ScaleInfo());
+
         [Fact]
-        public void MainForm_OpensInTheControllersLanguage()
+        public void AppController_PassesKeysWithoutModifierBitsToTheCurrentScale()
         {
-            var controller = new AppController { Language = new CultureInfo("pl") };
+            var controller = new AppController { CurrentScale = OfflineScale() };
+            var display = controller.CurrentScale.Display;
+            var F1 = new Point(610, 295);
+            controller.KeyboardEvent((int)(Keys.ShiftKey | Keys.Shift), true);
+            Assert.Equal(0, display.PressButton(F1, display.DefaultSize));
+            controller.KeyboardEvent((int)Keys.ShiftKey, false);
+            Assert.Equal(0x008000, display.PressButton(F1, display.DefaultSize));
+            controller.CurrentScale = null;
+        }
+
+        [Fact]
+        public void MainForm_OpensInTheControllersLanguageWithAScaleCurrent()
+        {
+            var controller = new AppController { Language = new CultureInfo("pl"), CurrentScale = OfflineScale() };
             var culture = Thread.CurrentThread.CurrentUICulture;
             try
             {
@@ -45,6 +62,7 @@ namespace JalbeRen.Tests
             finally
             {
                 controller.Language = new CultureInfo("en");
+                controller.CurrentScale = null;
                 Thread.CurrentThread.CurrentUICulture = culture;
             }
         }

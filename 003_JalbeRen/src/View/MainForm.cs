@@ -38,7 +38,12 @@ namespace JalbeRen.View
                 throw new ArgumentNullException(nameof(ctrl));
             Thread.CurrentThread.CurrentUICulture = ctrl.Language;
             InitializeComponent();
+            // Mono's BindingSource does not follow the DataMember of a parent BindingSource, so the
+            // layout source reads the controller itself.
+            bindingSourceLayout.DataSource = null;
             AppController = ctrl;
+            bindingSourceLayout.DataMember = nameof(IAppController.Layout);
+            bindingSourceLayout.DataSource = ctrl;
             WindowState = AppController.Layout.WindowState;
             DataBindings[nameof(this.Location)].Parse += (s, e) =>
             {
@@ -51,8 +56,6 @@ namespace JalbeRen.View
                     e.Value = this.RestoreBounds.Size;
             };
             bindingSourceApp.DataSource = AppController;            
-            // Mono drops a DataMember that the parent source could not resolve before it had data.
-            bindingSourceLayout.DataMember = nameof(IAppController.Layout);
             saveFileDialogScreenShoot.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
             MainForm.Instance = this;
         }

@@ -207,6 +207,8 @@ namespace JalbeRen.View
         {
             if (CurrentScale == null)
                 splashScreenManager1.ShowWaitForm();
+            // The title of a scale that was current before the window had a handle.
+            OnConnectionPropertyChanged(Connection, new PropertyChangedEventArgs(nameof(IKBConn.IsConnected)));
             Refreshing();
             await Task.Delay(TimeSpan.FromSeconds(10));
             if (splashScreenManager1.IsSplashFormVisible)

@@ -99,8 +99,7 @@ class Terminal
             int end = -1;
             for (int i = 0; i + 1 < buffer.Count; i++)
                 if (buffer[i] == 13 && buffer[i + 1] == 10) { end = i + 2; break; }
-            var text = Encoding.Latin1.GetString(buffer.ToArray());
-            if (end < 0 && text.StartsWith("COMMDEF")) end = 7;
+            if (end < 0 && Encoding.Latin1.GetString(buffer.Take(7).ToArray()) == "COMMDEF") end = 7;
             if (end < 0) return answers;
             var request = buffer.Take(end).ToArray();
             buffer.RemoveRange(0, end);

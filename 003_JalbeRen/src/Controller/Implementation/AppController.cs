@@ -37,11 +37,7 @@ namespace JalbeRen.Controller.Implementation
                 if (ReferenceEquals(value, currentScale)) return;
                 var old = currentScale;
                 currentScale = value;
-                if (old != null)
-                {
-                    old.KeepConnAlive(false);
-                    old.Dispose();
-                }
+                old?.Dispose(); // which also ends its keep-alive
                 Settings.Default.ConnectionString = value?.ConnectionString;
                 value?.KeepConnAlive(true);
                 NotifyChange();

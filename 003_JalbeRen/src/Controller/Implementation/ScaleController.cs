@@ -52,7 +52,7 @@ namespace JalbeRen.Controller.Implementation
         /// <summary>
         /// Pause between two refreshes of the display.
         /// </summary>
-        public TimeSpan RefreshInterval { get; set; } = TimeSpan.FromMilliseconds(200);
+        private static readonly TimeSpan RefreshInterval = TimeSpan.FromMilliseconds(200);
 
         public void KeepConnAlive(bool flag)
         {

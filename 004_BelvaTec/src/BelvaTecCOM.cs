@@ -109,7 +109,7 @@ namespace BelvaTec
                 this.connectionstring = string.Format("{0};{1};{2};{3};{4}", portname, baudrate, parity, databits, stopbits);
                 // A finite read timeout ends the pending read of a port that has been closed, which
                 // otherwise (Mono) keeps waiting on the device; Listen reads on after a timeout.
-                var port = new SerialPort(portname, baudrate, parity, databits, stopbits) { ReadTimeout = 1000 };
+                var port = new SerialPort(portname, baudrate, parity, databits, stopbits) { ReadTimeout = 250 };
                 // May throw the documented access and state exceptions.
                 port.Open();
                 if (port.IsOpen)
@@ -140,6 +140,9 @@ namespace BelvaTec
             catch { }
             // With SerialPort null, a read callback still in flight will not call Listen again.
             SerialPort = null;
+            // Under Mono that read still waits on the closed descriptor until its timeout, and would
+            // take the data of a port opened under the same descriptor meanwhile; it is let end first.
+            reading?.AsyncWaitHandle.WaitOne(1000);
             // Yields true once no open port remains.
             return Task.FromResult(!IsConnected);
         }
@@ -180,7 +183,7 @@ namespace BelvaTec
             try
             {
                 if (IsConnected)
-                    port.BaseStream.BeginRead(buffer, 0, buffer.Length, (state) =>
+                    reading = port.BaseStream.BeginRead(buffer, 0, buffer.Length, (state) =>
                     {
                         try
                         {
@@ -220,6 +223,11 @@ namespace BelvaTec
         /// Shared receive buffer for every read on this instance.
         /// </summary>
         protected byte[] buffer = new byte[102400];
+
+        /// <summary>
+        /// The read that Listen has in flight.
+        /// </summary>
+        protected IAsyncResult reading;
 
         #endregion
     }

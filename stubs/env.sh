@@ -39,7 +39,7 @@ jr_up() {
 
 jr_down() {
     for f in stand-in socat; do
-        [ -f "$JR_RUN/$f.pid" ] && kill "$(cat "$JR_RUN/$f.pid")" 2>/dev/null
+        [ -f "$JR_RUN/$f.pid" ] && kill "$(cat "$JR_RUN/$f.pid")" 2>/dev/null || true
         rm -f "$JR_RUN/$f.pid"
     done
     ip netns del jr-app 2>/dev/null || true

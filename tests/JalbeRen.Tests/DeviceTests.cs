@@ -10,6 +10,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
+// One test at a time: run side by side under Mono, the first uses of System.Drawing and the
+// forms sometimes never returned (the whole run hung before any test ended).
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace JalbeRen.Tests
 {
     /// <summary>

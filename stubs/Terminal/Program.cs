@@ -61,7 +61,8 @@ if (hub != null)
     tasks.Add(app.RunAsync());
 }
 Console.WriteLine("stand-in ready");
-await Task.WhenAll(tasks);
+// Ends when a part does: the web host stops on SIGTERM, while the other loops run until the end.
+await await Task.WhenAny(tasks);
 
 class Terminal
 {

@@ -6,6 +6,8 @@ using JalbeRen.View;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -63,6 +65,40 @@ namespace JalbeRen.Tests
             {
                 controller.Language = new CultureInfo("en");
                 controller.CurrentScale = null;
+                Thread.CurrentThread.CurrentUICulture = culture;
+            }
+        }
+
+        [Fact]
+        public void MainForm_TitleIsInTheChosenLanguageWhenAPoolThreadConnects()
+        {
+            var culture = Thread.CurrentThread.CurrentUICulture;
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("en");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            // The keep-alive loop starts while the thread is English and keeps failing to connect.
+            var controller = new AppController { Language = new CultureInfo("pl") };
+            controller.CurrentScale = new RScaleController(new ASRDisplay(), new BelvaTecTCP($"127.0.0.1:{port}"), new ScaleInfo());
+            try
+            {
+                using (var form = new MainForm(controller))
+                {
+                    form.Show();
+                    Application.DoEvents();
+                    listener = new TcpListener(IPAddress.Loopback, port);
+                    listener.Start();
+                    var title = DeviceTests.WaitFor(() => { Application.DoEvents(); return form.Text; }, x => x.Contains("127.0.0.1") && !x.Contains("brak połączenia"));
+                    Assert.Contains(" - połączono z 127.0.0.1:", title);
+                    form.Close();
+                }
+            }
+            finally
+            {
+                controller.Language = new CultureInfo("en");
+                controller.CurrentScale = null;
+                listener.Stop();
                 Thread.CurrentThread.CurrentUICulture = culture;
             }
         }

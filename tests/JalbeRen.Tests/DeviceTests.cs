@@ -3,11 +3,13 @@ using JalbeRen.Controller;
 using JalbeRen.Controller.Implementation;
 using JalbeRen.IoC;
 using JalbeRen.Model.Implementation;
+using JalbeRen.View;
 using System;
 using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using Xunit;
 
 // One test at a time: run side by side under Mono, the first uses of System.Drawing and the
@@ -22,20 +24,27 @@ namespace JalbeRen.Tests
     /// </summary>
     public class DeviceTests
     {
-        static T WaitFor<T>(Func<T> value, Func<T, bool> done, int seconds = 10)
+        internal static T WaitFor<T>(Func<T> value, Func<T, bool> done, int seconds = 10)
         {
             for (int i = 0; i < seconds * 10 && !done(value()); i++) Thread.Sleep(100);
             return value();
         }
 
         [Fact]
-        public void DetectLocalDevices_FindsTheSerialTerminal()
+        public void ConnectionsForm_ListsTheSerialLanAndHubTerminals()
         {
-            var scale = Assert.Single(DeviceDetect.DetectLocalDevices());
-            Assert.StartsWith("/dev/ttyUSB0;", scale.ConnectionString);
-            Assert.IsType<ASRDisplay>(scale.Display);
-            Assert.Equal("PS R", scale.Info.DEVICE_NAME);
-            scale.Dispose();
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            using (var form = new ConnectionsForm(new AppController()))
+            {
+                form.Show();
+                var list = (ListView)form.Controls.Find("listViewScales", true).Single();
+                WaitFor(() => { Application.DoEvents(); return list.Items.Count; }, n => n == 3, 60);
+                var items = list.Items.Cast<ListViewItem>().OrderBy(x => x.SubItems[1].Text).ToList();
+                Assert.Equal(new[] { "4 R", "8 R", "PS R" }, items.Select(x => x.SubItems[1].Text));
+                Assert.StartsWith("/dev/ttyUSB0;", items[2].Text);
+                Assert.IsType<ASRDisplay>(((IScaleController)items[2].Tag).Display);
+                form.Close();
+            }
         }
 
         [Fact]

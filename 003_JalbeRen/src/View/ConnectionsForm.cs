@@ -28,10 +28,14 @@ namespace JalbeRen.View
         private async void ConnectionsForm_Shown(object sender, EventArgs e)
         {
             labelStatus.Text = Resources.Searching;
+            // The searches block their threads while they wait for answers, so each runs on a
+            // thread of its own: on the pool they held every worker (two on two CPUs), and Mono adds
+            // one only after half a second in which no work item was taken, which the serial read
+            // loop of BelvaTecCOM never lets pass.
             var found = await Task.WhenAll(
-                Task.Run(() => DeviceDetect.DetectLocalDevices()),
-                Task.Run(() => DeviceDetect.DetectLanDevices()),
-                Task.Run(() => DeviceDetect.DetectJalbeRenBOXDevices()));
+                Task.Factory.StartNew(DeviceDetect.DetectLocalDevices, TaskCreationOptions.LongRunning),
+                Task.Factory.StartNew(DeviceDetect.DetectLanDevices, TaskCreationOptions.LongRunning),
+                Task.Factory.StartNew(DeviceDetect.DetectJalbeRenBOXDevices, TaskCreationOptions.LongRunning));
             if (IsDisposed)
             {
                 foreach (var scale in found.SelectMany(x => x)) scale.Dispose();

@@ -37,6 +37,8 @@ namespace JalbeRen.View
             if (ctrl == null)
                 throw new ArgumentNullException(nameof(ctrl));
             Thread.CurrentThread.CurrentUICulture = ctrl.Language;
+            // Also for texts built on behalf of other threads, which carry the culture they started with.
+            Resources.Culture = ctrl.Language;
             InitializeComponent();
             // Mono's BindingSource does not follow the DataMember of a parent BindingSource, so the
             // layout source reads the controller itself.

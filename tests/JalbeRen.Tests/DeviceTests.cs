@@ -33,9 +33,10 @@ namespace JalbeRen.Tests
         [Fact]
         public void ConnectionsForm_ListsTheSerialLanAndHubTerminals()
         {
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            var context = SynchronizationContext.Current;
             using (var form = new ConnectionsForm(new AppController()))
             {
+                SynchronizationContext.SetSynchronizationContext(new FormContext(form));
                 form.Show();
                 var list = (ListView)form.Controls.Find("listViewScales", true).Single();
                 WaitFor(() => { Application.DoEvents(); return list.Items.Count; }, n => n == 3, 60);
@@ -45,6 +46,19 @@ namespace JalbeRen.Tests
                 Assert.IsType<ASRDisplay>(((IScaleController)items[2].Tag).Display);
                 form.Close();
             }
+            SynchronizationContext.SetSynchronizationContext(context);
+        }
+
+        /// <summary>
+        /// Runs the form's continuations on this thread, as its message loop would: Mono's
+        /// WindowsFormsSynchronizationContext posts to the thread that used it first, which need
+        /// not be the thread that xunit runs this test on.
+        /// </summary>
+        class FormContext : SynchronizationContext
+        {
+            readonly Control form;
+            public FormContext(Control form) => this.form = form;
+            public override void Post(SendOrPostCallback d, object state) => form.BeginInvoke(d, state);
         }
 
         [Fact]

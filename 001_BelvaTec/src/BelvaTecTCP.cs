@@ -194,9 +194,10 @@ namespace BelvaTec
                             ReportReceivedData(buffer.Take(count).ToArray());
 
                             // Re-arms only while this client is still current, so a replaced or
-                            // disconnected client ends its loop, and not after the end of the
-                            // stream (0 bytes), which would read again at once without end.
-                            if (tcp == TcpClient && count > 0) Listen(tcp);
+                            // disconnected client ends its loop. The end of the stream (0 bytes)
+                            // means the peer has closed: the current client is released, so that
+                            // IsConnected turns false.
+                            if (tcp == TcpClient) { if (count > 0) Listen(tcp); else Disconnect(); }
                         }
                         catch (Exception) { }
 

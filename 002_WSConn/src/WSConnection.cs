@@ -115,12 +115,13 @@ namespace WSConn
 
 			WSClient = null;
 
-			if (listener.Status >= TaskStatus.Running)
+			// An async listen loop that is still running is WaitingForActivation, not Running.
+			if (!listener.IsCompleted)
 			{
 				try
 				{
 					// Waits for the listen loop to finish unless the caller's token is cancelled
-					// first.
+					// first, so that it can neither read the next socket nor clear its token source.
 					await Task.WhenAny(listener, Task.Delay(Timeout.Infinite, token));
 				}
 				catch

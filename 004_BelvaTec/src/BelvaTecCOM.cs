@@ -100,7 +100,7 @@ namespace BelvaTec
             var kvs = connectionstring.Split(';');
             var portname = kvs[0];
             // Enum.TryParse accepts member names or their numbers, such as "None" or "One".
-            if (portname != null && int.TryParse(kvs[1], out var baudrate) && Enum.TryParse<Parity>(kvs[2], out var parity) && int.TryParse(kvs[3], out var databits) && Enum.TryParse<StopBits>(kvs[4], out var stopbits))
+            if (portname != null && kvs.Length >= 5 && int.TryParse(kvs[1], out var baudrate) && Enum.TryParse<Parity>(kvs[2], out var parity) && int.TryParse(kvs[3], out var databits) && Enum.TryParse<StopBits>(kvs[4], out var stopbits))
             {
                 // Releases the old port first; its pending read then no longer matches SerialPort
                 // and stops re-arming.
@@ -195,14 +195,20 @@ namespace BelvaTec
                             // 12, before the shared buffer is reused.
                             ReportReceivedData(buffer.Take(len).ToArray());
                             // The next read starts only after this copy, so one read at a time
-                            // uses buffer.
-                            if (p == SerialPort) Listen(p);
+                            // uses buffer. No byte read (Mono, once the device has hung up) ends
+                            // the reading as a read error does.
+                            if (p == SerialPort) { if (len > 0) Listen(p); else Disconnect(); }
                         }
                         catch (TimeoutException)
                         {
                             if (state.AsyncState == SerialPort) Listen(SerialPort);
                         }
-                        catch (Exception) { }
+                        // Any other read error ends the reading of the port: the port is released,
+                        // so that IsConnected turns false and a new Connect can read again.
+                        catch (Exception)
+                        {
+                            if (state.AsyncState == SerialPort) Disconnect();
+                        }
                     }, port);
             }
             catch (Exception) { }

@@ -275,8 +275,8 @@ namespace BelvaTec
                     // Install filter
                     Received += Filter;
 
-                    // Send data
-                    await Send(message, token);
+                    // Send data; a message that is not sent gets no answer
+                    if (!await Send(message, token)) throw new InvalidOperationException("The message was not sent.");
                 }
                 catch (Exception ex)
                 {                    
@@ -446,8 +446,8 @@ namespace BelvaTec
                         // Install filter for exclusive receiving
                         ReceivedSync += Filter;
 
-                        // Send data
-                        await Send(message, token);
+                        // Send data; a message that is not sent gets no answer
+                        if (!await Send(message, token)) throw new InvalidOperationException("The message was not sent.");
                     }
                     catch (Exception ex)
                     {
@@ -696,7 +696,7 @@ namespace BelvaTec
         /// <remarks> NOTE errors in listeners are not propagated, since a Received listener makes no guaranties to be invoked.</remarks>
         public virtual void InvokeSyncReceived(DateTime time, byte[] data) 
         { 
-            try { ReceivedSync?.Invoke(DateTime.Now, data); } catch { } 
+            try { ReceivedSync?.Invoke(time, data); } catch { } 
         }
 
         /// <summary>
@@ -707,7 +707,7 @@ namespace BelvaTec
         /// <remarks> NOTE errors in listeners are not propagated, since a listener makes no guaranties to be invoked.</remarks>
         public virtual void InvokeTrash(DateTime time, byte[] data) 
         { 
-            try { Trash?.Invoke(DateTime.Now, data); } catch { } 
+            try { Trash?.Invoke(time, data); } catch { } 
         }
 
         private DateTime lasttimeactivity = DateTime.Now; //DateTime of last send or receive activity.

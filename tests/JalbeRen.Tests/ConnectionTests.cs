@@ -126,6 +126,27 @@ namespace JalbeRen.Tests
         }
 
         [Fact]
+        public async Task Tcp_PeerClosingTheConnectionNotifiesIsConnected()
+        {
+            var (conn, peer) = await ConnectedPair();
+            var changed = new TaskCompletionSource<bool>();
+            ((INotifyPropertyChanged)conn).PropertyChanged += (s, e) => changed.TrySetResult(true);
+            peer.Close();
+            Assert.Same(changed.Task, await Task.WhenAny(changed.Task, Task.Delay(5000)));
+            Assert.False(conn.IsConnected);
+        }
+
+        [Fact]
+        public async Task AskAndExclusiveAskFailWhenTheMessageIsNotSent()
+        {
+            var conn = new BelvaTecTCP();
+            var ask = conn.Ask(Ascii("Q\r\n"));
+            Assert.Same(ask, await Task.WhenAny(ask, Task.Delay(5000)));
+            await Assert.ThrowsAsync<InvalidOperationException>(() => ask);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => conn.ExclusiveAsk(Ascii("Q\r\n"), null, null, TimeSpan.FromSeconds(2)));
+        }
+
+        [Fact]
         public async Task Tcp_RefusesABadConnectionString()
         {
             await Assert.ThrowsAsync<ArgumentException>(() => new BelvaTecTCP().Connect("no port here"));
@@ -179,12 +200,17 @@ namespace JalbeRen.Tests
                     });
                     Assert.Equal("A\r\n", Text(await conn.Ask(Ascii("Q\r\n"), null, TimeSpan.FromSeconds(5))));
                     await answering;
-                    conn.Dispose();
+                    // The far end goes away: the read fails and the port is let go.
+                    var changed = new TaskCompletionSource<bool>();
+                    ((INotifyPropertyChanged)conn).PropertyChanged += (s, e) => changed.TrySetResult(true);
+                    far.Close();
+                    Assert.Same(changed.Task, await Task.WhenAny(changed.Task, Task.Delay(5000)));
                     Assert.False(conn.IsConnected);
+                    conn.Dispose();
                 }
                 finally
                 {
-                    socat.Kill();
+                    if (!socat.HasExited) socat.Kill();
                     listener.Stop();
                 }
             }
@@ -195,12 +221,18 @@ namespace JalbeRen.Tests
         {
             using (var server = new EchoWebSocketServer())
             {
-                var conn = new WSConnection();
+                var conn = new WSConnectionWithListener();
                 Assert.True(await conn.Connect($"ws://127.0.0.1:{server.Port}/echo", TimeSpan.FromSeconds(5)));
                 Assert.Equal("hello", Text(await conn.Ask(Ascii("hello"), null, TimeSpan.FromSeconds(5))));
                 Assert.True(await conn.Disconnect(TimeSpan.FromSeconds(5)));
                 Assert.False(conn.IsConnected);
+                Assert.True(conn.Listener.IsCompleted);
             }
+        }
+
+        sealed class WSConnectionWithListener : WSConnection
+        {
+            public Task Listener => listener;
         }
 
         /// <summary>

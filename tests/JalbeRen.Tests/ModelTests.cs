@@ -41,6 +41,9 @@ namespace JalbeRen.Tests
             Assert.Equal(2, frame.Address);
             Assert.Equal(new[] { "DISPLAY", "00FF" }, frame.Fields);
             Assert.Null(R03Frame.Detect(Encoding.UTF8.GetBytes("no frame\r\n")));
+            var corrupted = R03Frame.New(R03Frame.Direction.Response, 2, "DISPLAY", "00FF").Bytes;
+            corrupted[5] ^= 1;
+            Assert.Null(R03Frame.Detect(corrupted));
         }
 
         [Fact]

@@ -50,6 +50,7 @@ namespace JalbeRen.Model
             catch (Exception ex)
             {
                 log.Trace(ex);
+                throw;
             }
         }
 

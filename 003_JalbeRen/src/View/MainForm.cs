@@ -77,7 +77,7 @@ namespace JalbeRen.View
                 && e.KeyCode.ToString() == "R"
                 && AppController?.CurrentScale?.Conn?.IsConnected == true)
             {
-                var unlockFactory = new UnlockFactoryView();
+                using var unlockFactory = new UnlockFactoryView();
                 if (unlockFactory.ShowDialog(this) == DialogResult.OK)
                 {
                     bool value = unlockFactory.cmbAction.SelectedIndex == 0;
@@ -118,7 +118,8 @@ namespace JalbeRen.View
             var data = Display?.DisplayState;
             if (saveFileDialogScreenShoot.ShowDialog() == DialogResult.OK)
             {
-                EScreenshotFormat format = (EScreenshotFormat)Enum.Parse(typeof(EScreenshotFormat), Path.GetExtension(saveFileDialogScreenShoot.FileName).Trim(new char[] { '.' }), true);
+                // An unknown or missing extension gives SVG, the dialog's default.
+                Enum.TryParse(Path.GetExtension(saveFileDialogScreenShoot.FileName).Trim(new char[] { '.' }), true, out EScreenshotFormat format);
                 Task.Run(() =>
                 {
                     try
@@ -138,7 +139,8 @@ namespace JalbeRen.View
             var data = Display?.DisplayState;
             if (saveFileDialogScreenShoot.ShowDialog() == DialogResult.OK)
             {
-                EScreenshotFormat format = (EScreenshotFormat)Enum.Parse(typeof(EScreenshotFormat), Path.GetExtension(saveFileDialogScreenShoot.FileName).Trim(new char[] { '.' }), true);
+                // An unknown or missing extension gives SVG, the dialog's default.
+                Enum.TryParse(Path.GetExtension(saveFileDialogScreenShoot.FileName).Trim(new char[] { '.' }), true, out EScreenshotFormat format);
                 Task.Run(() =>
                 {
                     try

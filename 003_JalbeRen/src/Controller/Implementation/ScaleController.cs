@@ -142,8 +142,8 @@ namespace JalbeRen.Controller.Implementation
             var command = fields[0].ToString();
             var data = await Conn.Ask(R03Frame.NewFromObjects(fields).Bytes, frame =>
             {
-                var r03 = R03Frame.New(frame);
-                return r03.Type == R03Frame.Direction.Response && r03.Fields.FirstOrDefault() == command;
+                var r03 = R03Frame.Detect(frame);
+                return r03?.Type == R03Frame.Direction.Response && r03.Fields.FirstOrDefault() == command;
             }, timeout);
             return R03Frame.New(data);
         }

@@ -94,7 +94,6 @@ namespace JalbeRen.Model.Implementation
         {
             lock (elevationLock)
             {
-                GenerateBitmap(x, y, ElevationState as SvgDocument);
                 return GenerateBitmap(x, y, ElevationState as SvgDocument);
             }
         }
@@ -206,7 +205,7 @@ namespace JalbeRen.Model.Implementation
             {
                 case EScreenshotFormat.JPG:
                     {
-                        Bitmap image = GenerateBitmap(width, height, svg);
+                        using (Bitmap image = GenerateBitmap(width, height, svg))
                         using (var strim = new MemoryStream())
                         {
                             image.Save(strim, ImageFormat.Jpeg);
@@ -215,7 +214,7 @@ namespace JalbeRen.Model.Implementation
                     }
                 case EScreenshotFormat.PNG:
                     {
-                        Bitmap image = GenerateBitmap(width, height, svg);
+                        using (Bitmap image = GenerateBitmap(width, height, svg))
                         using (var strim = new MemoryStream())
                         {
                             image.Save(strim, ImageFormat.Png);

@@ -20,8 +20,7 @@ namespace JalbeRen.Model.Implementation
     public class WSDisplay : IDisplay, INotifyPropertyChanged, IDisposable
     {
         /// <summary>
-        /// Starts as an empty document and is replaced on every SVGDisplay call. SVG-format
-        /// screenshots also read it.
+        /// Starts as an empty document and is replaced on every SVGDisplay call.
         /// </summary>
         SvgDocument Svg = new SvgDocument();
         string svg;
@@ -80,9 +79,9 @@ namespace JalbeRen.Model.Implementation
         {
             if(state is string data)
             {
-                // Renders the passed string, while the SVG branch below returns the XML of the
-                // document that SVGDisplay last parsed.
-                Bitmap image = GenerateBitmap(SvgDocument.FromSvg<SvgDocument>(data), width, height);
+                // Renders the passed string; the SVG branch returns the XML of the same document.
+                var document = SvgDocument.FromSvg<SvgDocument>(data);
+                using (Bitmap image = GenerateBitmap(document, width, height))
                 switch (format)
                 {
                     case EScreenshotFormat.JPG:
@@ -102,7 +101,7 @@ namespace JalbeRen.Model.Implementation
                             }
                         }
                     default:
-                        return UTF8Encoding.UTF8.GetBytes(this.Svg.GetXML());
+                        return UTF8Encoding.UTF8.GetBytes(document.GetXML());
                 }
             }
             return null;

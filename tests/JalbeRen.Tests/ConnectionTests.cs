@@ -41,10 +41,11 @@ namespace JalbeRen.Tests
             var items = new BlockingCollection<string>();
             subscribe((t, data) => items.Add(Text(data)));
             var result = new List<string>();
-            await Task.Run(() =>
+            // A thread of its own: on a pool thread the wait would hold back the writes it waits for.
+            await Task.Factory.StartNew(() =>
             {
                 for (int i = 0; i < count && items.TryTake(out var item, 5000); i++) result.Add(item);
-            });
+            }, TaskCreationOptions.LongRunning);
             return result;
         }
 
@@ -203,7 +204,8 @@ namespace JalbeRen.Tests
                     // The far end goes away: the read fails and the port is let go.
                     var changed = new TaskCompletionSource<bool>();
                     ((INotifyPropertyChanged)conn).PropertyChanged += (s, e) => changed.TrySetResult(true);
-                    far.Close();
+                    socat.Kill();
+                    socat.WaitForExit();
                     Assert.Same(changed.Task, await Task.WhenAny(changed.Task, Task.Delay(5000)));
                     Assert.False(conn.IsConnected);
                     conn.Dispose();

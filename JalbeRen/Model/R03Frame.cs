@@ -23,8 +23,6 @@ namespace JalbeRen.Model
             try
             {
                 int size = frame.Length;
-
-                size = frame.Length;
                 while (size > 1 && frame[size - 1] != 10 && !(frame[size - 2] == 13))
                     size--;
 
@@ -33,7 +31,7 @@ namespace JalbeRen.Model
 
                 Fields.Clear();
 
-                Type = (Direction)frame[0x0];
+                Type = (Direction)frame[0];
                 Address = byte.Parse(Encoding.UTF8.GetString(frame.Skip(1).Take(2).ToArray()), NumberStyles.HexNumber);
                 if (frame.Length > 7)
                     if (frame[size - 5] == 9)

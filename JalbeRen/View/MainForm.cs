@@ -328,10 +328,10 @@ namespace JalbeRen.View
             {
                 if (ReferenceEquals(value, _connection)) return;
                 if (_connection != null)
-                    ((INotifyPropertyChanged)_connection).PropertyChanged -= OnConnectionPropertyChanged;
+                    _connection.PropertyChanged -= OnConnectionPropertyChanged;
                 _connection = value;
                 if (_connection != null)
-                    ((INotifyPropertyChanged)_connection).PropertyChanged += OnConnectionPropertyChanged;
+                    _connection.PropertyChanged += OnConnectionPropertyChanged;
                 OnConnectionPropertyChanged(_connection, new PropertyChangedEventArgs(nameof(IKBConn.IsConnected)));
             }
         }

@@ -46,7 +46,7 @@ namespace JalbeRen.Model.Implementation
                 {
                     if (data.Length == Map.GetLength(0) && !data.SequenceEqual(displayState))
                     {
-                        displayState = value as byte[] ?? new byte[Map.GetLength(0)];
+                        displayState = data;
                         NotifyChange();
                     }
                 }
@@ -149,28 +149,26 @@ namespace JalbeRen.Model.Implementation
             displayState = new byte[Map.GetLength(0)];
             elevationState = SvgElevation;
             DefaultSize = new Size((int)SvgElevation.Width.Value, (int)SvgElevation.Height.Value);
-            Ratio = (double)DefaultSize.Width / (double)DefaultSize.Height;
+            Ratio = (double)DefaultSize.Width / DefaultSize.Height;
         }
 
         private SvgDocument UpdatedSvgDisplay(byte[] data, SvgDocument svg)
         {
             // data is indexed by Map row, so an array shorter than Map throws, and extra bytes are
             // ignored.
-            var data1 = new byte[data.Length];
-            data.CopyTo(data1, 0);
             Dictionary<string, bool> d = new Dictionary<string, bool>();
             for (int i = 0; i < Map.GetLength(0); i++)
                 for (int j = 0; j < Map.GetLength(1); j++)
                 {
                     var item = Map[i, j];
                     if (!string.IsNullOrEmpty(item))
-                        d[item] = ((data1[i] & (1 << j)) != 0);
+                        d[item] = ((data[i] & (1 << j)) != 0);
                 }
             // Only elements whose ID appears in Map are touched, each getting opacity 1 or 0. If
             // an ID appears twice in Map, the later cell wins.
             foreach (var (p, s) in svg.Descendants().Join(d, p => p.ID, s => s.Key, (p, s) => (p, s)).ToList())
             {
-                p.Opacity = s.Value == true ? 1f : 0f;
+                p.Opacity = s.Value ? 1f : 0f;
             }
             return svg;
         }
@@ -224,7 +222,7 @@ namespace JalbeRen.Model.Implementation
                 // Any format other than JPG or PNG returns the document's XML as UTF-8, and width
                 // and height are ignored.
                 default:
-                    return UTF8Encoding.UTF8.GetBytes(svg.GetXML());
+                    return Encoding.UTF8.GetBytes(svg.GetXML());
             }
         }
 

@@ -119,9 +119,9 @@ namespace JalbeRen.Model.Implementation
 
         public override void KeyboardEvent(int keyValue, bool upDown)
         {
-            // Only key value 16 is tracked, and upDown becomes the shift flag; every other key is
+            // Only the Shift key is tracked, and upDown becomes the shift flag; every other key is
             // ignored.
-            if (keyValue == 16)
+            if (keyValue == (int)System.Windows.Forms.Keys.ShiftKey)
             {
                 shift = upDown;
             }

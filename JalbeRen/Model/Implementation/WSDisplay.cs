@@ -1,6 +1,6 @@
 /*
  * Shows a panel whose whole picture arrives as SVG text instead of state bytes. DisplayState keeps
- * the latest string, and SVGDisplay parses it on each call and stores the result in the Svg field.
+ * the latest string, and SVGDisplay parses it on each call and stores the result in svgDocument.
  * DefaultSize and Ratio are computed from that field. There is no keypad: clicks return -1,
  * keyboard events are ignored, and elevation calls return null.
  */
@@ -22,7 +22,7 @@ namespace JalbeRen.Model.Implementation
         /// <summary>
         /// Starts as an empty document and is replaced on every SVGDisplay call.
         /// </summary>
-        SvgDocument Svg = new SvgDocument();
+        SvgDocument svgDocument = new SvgDocument();
         string svg;
         readonly object displayLock = new object();
         public WSDisplay()
@@ -39,8 +39,8 @@ namespace JalbeRen.Model.Implementation
         /// A non-positive size falls back to 1, so an empty document gives 1×1 and Ratio 1, which
         /// keeps divisions away from zero.
         /// </summary>
-        public Size DefaultSize => new Size(Svg?.Width.Value > 0 ? (int)Svg.Width.Value : 1,
-                                            Svg?.Height.Value > 0 ? (int)Svg.Height.Value : 1);
+        public Size DefaultSize => new Size(svgDocument?.Width.Value > 0 ? (int)svgDocument.Width.Value : 1,
+                                            svgDocument?.Height.Value > 0 ? (int)svgDocument.Height.Value : 1);
         public double Ratio => (double)(DefaultSize.Width > 0 ? DefaultSize.Width : 1) / (DefaultSize.Height > 0 ? DefaultSize.Height : 1);
         public object DisplayState
         {
@@ -63,7 +63,7 @@ namespace JalbeRen.Model.Implementation
             {
                 // Returns null until a string has arrived.
                 if (!string.IsNullOrEmpty(svg)) 
-                    return GenerateBitmap(Svg = SvgDocument.FromSvg<SvgDocument>(svg), x, y);
+                    return GenerateBitmap(svgDocument = SvgDocument.FromSvg<SvgDocument>(svg), x, y);
                 else 
                     return null;
             }
@@ -101,7 +101,7 @@ namespace JalbeRen.Model.Implementation
                             }
                         }
                     default:
-                        return UTF8Encoding.UTF8.GetBytes(document.GetXML());
+                        return Encoding.UTF8.GetBytes(document.GetXML());
                 }
             }
             return null;

@@ -2,8 +2,9 @@
  * Wraps a ClientWebSocket as a BelvaTecBase connection. Connect replaces any existing socket and
  * starts Listen, which joins received fragments into whole messages and reports each through
  * ReportNewFrame. Send lets only one write run at a time through a semaphore. Disconnect cancels
- * the listener's token source and waits for the loop to end, and the cached wsstate flag lets
- * IsConnected raise a change notification when the socket state changes.
+ * the listener's token source, Connect lets the old loop end before it opens the next socket, and
+ * the cached wsstate flag lets IsConnected raise a change notification when the socket state
+ * changes.
  */
 using System.Net.WebSockets;
 using System;
@@ -68,8 +69,11 @@ namespace WSConn
 				throw new ArgumentException("connectionstring");
 			}
 
-			// Any previous socket and listener are torn down before the new socket is created.
+			// Any previous socket and listener are torn down before the new socket is created, and
+			// the old listen loop is let end first unless the caller's token is cancelled first, so
+			// that it can neither read the next socket nor clear the new token source.
 			await Disconnect(token);
+			await Task.WhenAny(listener, Task.Delay(Timeout.Infinite, token));
 
 			this.connectionstring = uri.AbsoluteUri;
 
@@ -98,7 +102,7 @@ namespace WSConn
 			return IsConnected;
 		}
 
-		public override async Task<bool> Disconnect(CancellationToken token)
+		public override Task<bool> Disconnect(CancellationToken token)
 		{
 			try
 			{
@@ -115,22 +119,9 @@ namespace WSConn
 
 			WSClient = null;
 
-			// An async listen loop that is still running is WaitingForActivation, not Running.
-			if (!listener.IsCompleted)
-			{
-				try
-				{
-					// Waits for the listen loop to finish unless the caller's token is cancelled
-					// first, so that it can neither read the next socket nor clear its token source.
-					await Task.WhenAny(listener, Task.Delay(Timeout.Infinite, token));
-				}
-				catch
-				{
-
-				}
-			}
-
-			return !IsConnected;
+			// The listen loop is not waited for here: Dispose waits for Disconnect, maybe on the
+			// thread that the loop's change notification waits for.
+			return Task.FromResult(!IsConnected);
 		}
 
 		public override async Task<bool> Send(byte[] message, CancellationToken token)

@@ -386,6 +386,9 @@ namespace JalbeRen.View
                 {
                     Invoke(new Action(() =>
                     {
+                        // A connection no longer current, whose notification waited here for this
+                        // thread, leaves the title to the current one.
+                        if (Connection != null && conn != Connection) return;
                         Text = Application.ProductName
                             + " - v." + AppController.VersionInfo
                             + (conn == null ? string.Empty : (conn.IsConnected ? Resources.ConnectedTo : Resources.NotConnectedTo)) + (string.IsNullOrEmpty(conn?.ConnectionString) ? string.Empty : conn.ConnectionString);

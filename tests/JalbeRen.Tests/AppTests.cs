@@ -1,14 +1,18 @@
 using BelvaTec;
+using JalbeRen.Controller;
 using JalbeRen.Controller.Implementation;
+using JalbeRen.IoC;
 using JalbeRen.Model.Implementation;
 using JalbeRen.Properties;
 using JalbeRen.View;
+using System;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -66,6 +70,59 @@ namespace JalbeRen.Tests
                 controller.Language = new CultureInfo("en");
                 controller.CurrentScale = null;
                 Thread.CurrentThread.CurrentUICulture = culture;
+            }
+        }
+
+        [Fact]
+        public async Task MainForm_TitleFollowsTheCurrentScaleAndTheHubDeviceDisconnects()
+        {
+            // Each found on a thread of its own, as the program finds them: the serial terminal as a
+            // last connection is found again at start, the others by ConnectionsForm's searches.
+            var serial = Task.Factory.StartNew(() => DeviceDetect.Detect("/dev/ttyUSB0;2400;None;8;One", true), TaskCreationOptions.LongRunning);
+            var lan = Task.Factory.StartNew(DeviceDetect.DetectLanDevices, TaskCreationOptions.LongRunning);
+            var hub = Task.Factory.StartNew(DeviceDetect.DetectJalbeRenBOXDevices, TaskCreationOptions.LongRunning);
+            var controller = new AppController();
+            MainForm form = null;
+            var shown = new TaskCompletionSource<bool>();
+            // The window's own thread and message loop, as Program.Main runs it.
+            var thread = new Thread(() =>
+            {
+                form = new MainForm(controller);
+                form.Shown += (s, e) => shown.SetResult(true);
+                Application.Run(form);
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            async Task<bool> Within(Task task) => await Task.WhenAny(task, Task.Delay(TimeSpan.FromSeconds(10))) == task;
+            // As Connection > Connect and > Disconnect set it, on the window's thread.
+            Task MakeCurrent(IScaleController scale) => Task.Factory.FromAsync(form.BeginInvoke(new Action(() => controller.CurrentScale = scale)), form.EndInvoke);
+            async Task<string> Title(string end)
+            {
+                for (int i = 0; i < 100 && !form.Text.EndsWith(end); i++) await Task.Delay(100);
+                return form.Text;
+            }
+            Assert.True(await Within(shown.Task));
+            try
+            {
+                Assert.True(await Within(MakeCurrent(await serial)));
+                Assert.EndsWith(" - connected to /dev/ttyUSB0;2400;None;8;One", await Title(" - connected to /dev/ttyUSB0;2400;None;8;One"));
+                // The serial connection, released meanwhile, leaves the title to the LAN terminal.
+                var terminal = Assert.Single(await lan);
+                Assert.True(await Within(MakeCurrent(terminal)));
+                await Title(" - connected to " + terminal.ConnectionString);
+                await Task.Delay(1000);
+                Assert.EndsWith(" - connected to " + terminal.ConnectionString, form.Text);
+                var device = Assert.Single(await hub);
+                Assert.True(await Within(MakeCurrent(device)));
+                Assert.EndsWith(" - connected to " + device.ConnectionString, await Title(" - connected to " + device.ConnectionString));
+                Assert.True(await Within(MakeCurrent(null)));
+                Assert.EndsWith(" - not connected to " + device.ConnectionString, await Title(" - not connected to " + device.ConnectionString));
+            }
+            finally
+            {
+                form.BeginInvoke(new Action(form.Close));
+                thread.Join(TimeSpan.FromSeconds(10));
+                controller.CurrentScale = null;
             }
         }
 

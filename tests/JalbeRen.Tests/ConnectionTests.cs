@@ -222,13 +222,18 @@ namespace JalbeRen.Tests
         public async Task WebSocket_CarriesTextBothWaysAndDisconnects()
         {
             using (var server = new EchoWebSocketServer())
+            using (var next = new EchoWebSocketServer())
             {
                 var conn = new WSConnectionWithListener();
                 Assert.True(await conn.Connect($"ws://127.0.0.1:{server.Port}/echo", TimeSpan.FromSeconds(5)));
                 Assert.Equal("hello", Text(await conn.Ask(Ascii("hello"), null, TimeSpan.FromSeconds(5))));
+                var first = conn.Listener;
                 Assert.True(await conn.Disconnect(TimeSpan.FromSeconds(5)));
                 Assert.False(conn.IsConnected);
-                Assert.True(conn.Listener.IsCompleted);
+                // The next socket is opened only once the first listen loop has ended.
+                Assert.True(await conn.Connect($"ws://127.0.0.1:{next.Port}/echo", TimeSpan.FromSeconds(5)));
+                Assert.True(first.IsCompleted);
+                Assert.Equal("again", Text(await conn.Ask(Ascii("again"), null, TimeSpan.FromSeconds(5))));
             }
         }
 

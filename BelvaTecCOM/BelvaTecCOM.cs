@@ -2,9 +2,10 @@
  * Wraps one serial port as a device link: a five-part connection setting such as
  * "COM3;9600;None;8;One" is parsed in Connect, which closes any previous port, opens a new one and
  * starts Listen. Listen keeps a single asynchronous read outstanding, passes each chunk to
- * ReportReceivedData and re-arms only while that port is still the current SerialPort. Disconnect
- * clears SerialPort, which stops the read loop. Reading IsConnected refreshes the cached
- * serialstate and raises a change notification whenever it differs from the last reading.
+ * ReportReceivedData and re-arms, through the pool's common queue, only while that port is still
+ * the current SerialPort. Disconnect clears SerialPort, which stops the read loop. Reading
+ * IsConnected refreshes the cached serialstate and raises a change notification whenever it
+ * differs from the last reading.
  */
 using System;
 using System.IO.Ports;
@@ -196,12 +197,15 @@ namespace BelvaTec
                             ReportReceivedData(buffer.Take(len).ToArray());
                             // The next read starts only after this copy, so one read at a time
                             // uses buffer. No byte read (Mono, once the device has hung up) ends
-                            // the reading as a read error does.
-                            if (p == SerialPort) { if (len > 0) Listen(p); else Disconnect(); }
+                            // the reading as a read error does. The next read is armed through the
+                            // pool's common queue: under Mono, BeginRead reads synchronously on a
+                            // pool thread, and armed from here it would go on this thread's own
+                            // queue, ahead of all other work, so that each open port held a thread.
+                            if (p == SerialPort) { if (len > 0) ThreadPool.QueueUserWorkItem(_ => Listen(p)); else Disconnect(); }
                         }
                         catch (TimeoutException)
                         {
-                            if (state.AsyncState == SerialPort) Listen(SerialPort);
+                            if (state.AsyncState == SerialPort) ThreadPool.QueueUserWorkItem(port => Listen((SerialPort)port), state.AsyncState);
                         }
                         // Any other read error ends the reading of the port: the port is released,
                         // so that IsConnected turns false and a new Connect can read again.

@@ -218,6 +218,42 @@ namespace JalbeRen.Tests
             }
         }
 
+        /// <summary>
+        /// More silent serial ports are open than the pool has threads, each a socat pty pair as
+        /// stubs/env.sh makes /dev/ttyUSB0; their reads must leave the pool to the Ask's timeout.
+        /// </summary>
+        [Fact]
+        public async Task Com_AnAskTimesOutWhileMoreSilentPortsAreOpenThanThePoolHasThreads()
+        {
+            var links = Enumerable.Range(0, 8).Select(i => $"/tmp/jalberen-silent-{i}").ToList();
+            var socats = links.Select(a => Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={a} pty,raw,echo=0") { UseShellExecute = false })).ToList();
+            var conns = new List<BelvaTecCOM>();
+            try
+            {
+                // On a thread of its own, as the search probes each port, so that no work waits in
+                // the local queue of a pool thread that the test then holds.
+                var ask = Task.Factory.StartNew(() =>
+                {
+                    foreach (var a in links)
+                    {
+                        for (int i = 0; i < 50 && !File.Exists(a); i++) Thread.Sleep(100);
+                        conns.Add(new BelvaTecCOM());
+                        Assert.True(conns.Last().Connect($"{a};9600;None;8;One", TimeSpan.FromSeconds(5)).Result);
+                    }
+                    return conns[0].Ask(Ascii("Q\r\n"), null, TimeSpan.FromSeconds(1));
+                }, TaskCreationOptions.LongRunning).Unwrap();
+                // A wait that needs no pool thread, which the fault leaves none of.
+                Assert.True(SpinWait.SpinUntil(() => ask.IsCompleted, 15000));
+                await Assert.ThrowsAsync<TimeoutException>(() => ask);
+            }
+            finally
+            {
+                foreach (var conn in conns) conn.Dispose();
+                foreach (var socat in socats) { socat.Kill(); socat.WaitForExit(); }
+                foreach (var a in links) File.Delete(a);
+            }
+        }
+
         [Fact]
         public async Task WebSocket_CarriesTextBothWaysAndDisconnects()
         {

@@ -3,9 +3,9 @@
  * "COM3;9600;None;8;One" is parsed in Connect, which closes any previous port, opens a new one and
  * starts Listen. Listen keeps a single asynchronous read outstanding, passes each chunk to
  * ReportReceivedData and re-arms, through the pool's common queue, only while that port is still
- * the current SerialPort. Disconnect clears SerialPort, which stops the read loop. Reading
- * IsConnected refreshes the cached serialstate and raises a change notification whenever it
- * differs from the last reading.
+ * the current SerialPort. Disconnect clears SerialPort, which stops the read loop, and closes the
+ * port only once the read in flight has ended. Reading IsConnected refreshes the cached
+ * serialstate and raises a change notification whenever it differs from the last reading.
  */
 using System;
 using System.IO.Ports;
@@ -108,8 +108,8 @@ namespace BelvaTec
                 await Disconnect(token);
                 // Stores the parsed values in one normalized form.
                 this.connectionstring = string.Format("{0};{1};{2};{3};{4}", portname, baudrate, parity, databits, stopbits);
-                // A finite read timeout ends the pending read of a port that has been closed, which
-                // otherwise (Mono) keeps waiting on the device; Listen reads on after a timeout.
+                // A finite read timeout ends a pending read on a silent device, which Disconnect
+                // waits for before it closes the port; Listen reads on after a timeout.
                 var port = new SerialPort(portname, baudrate, parity, databits, stopbits) { ReadTimeout = 250 };
                 // May throw the documented access and state exceptions.
                 port.Open();
@@ -134,16 +134,18 @@ namespace BelvaTec
         /// <returns>指示是否已经连接并建立监听状态的连接状态信息。</returns>
         public override Task<bool> Disconnect(CancellationToken token)
         {
-            // Failures are swallowed so Disconnect always reaches the reset below.
-            try { SerialPort?.Close(); }
-            catch { }
-            try { SerialPort?.Dispose(); }
-            catch { }
             // With SerialPort null, a read callback still in flight will not call Listen again.
-            SerialPort = null;
-            // Under Mono that read still waits on the closed descriptor until its timeout, and would
-            // take the data of a port opened under the same descriptor meanwhile; it is let end first.
+            SerialPort port;
+            lock (buffer) { port = SerialPort; SerialPort = null; }
+            // The read in flight is let end before the port is closed: under Mono, a read pending
+            // on a closed descriptor goes on waiting and then reads whatever has been opened under
+            // its number meanwhile, such as a socket. In the read's own callback it has ended.
             reading?.AsyncWaitHandle.WaitOne(1000);
+            // Failures are swallowed so Disconnect always reaches the result below.
+            try { port?.Close(); }
+            catch { }
+            try { port?.Dispose(); }
+            catch { }
             // Yields true once no open port remains.
             return Task.FromResult(!IsConnected);
         }
@@ -183,37 +185,42 @@ namespace BelvaTec
         {
             try
             {
-                if (IsConnected)
-                    reading = port.BaseStream.BeginRead(buffer, 0, buffer.Length, (state) =>
-                    {
-                        try
+                // Checked and armed under the lock in which Disconnect clears SerialPort, so that
+                // Disconnect sees, and waits for, every read begun on the port that it closes.
+                lock (buffer)
+                    if (IsConnected)
+                        reading = port.BaseStream.BeginRead(buffer, 0, buffer.Length, (state) =>
                         {
-                            // The port comes from the async state, not from SerialPort, which may
-                            // have changed meanwhile.
-                            var p = state.AsyncState as SerialPort;
-                            var len = p.BaseStream.EndRead(state);
-                            // Copies only the bytes read, for example a 12-byte array when len is
-                            // 12, before the shared buffer is reused.
-                            ReportReceivedData(buffer.Take(len).ToArray());
-                            // The next read starts only after this copy, so one read at a time
-                            // uses buffer. No byte read (Mono, once the device has hung up) ends
-                            // the reading as a read error does. The next read is armed through the
-                            // pool's common queue: under Mono, BeginRead reads synchronously on a
-                            // pool thread, and armed from here it would go on this thread's own
-                            // queue, ahead of all other work, so that each open port held a thread.
-                            if (p == SerialPort) { if (len > 0) ThreadPool.QueueUserWorkItem(_ => Listen(p)); else Disconnect(); }
-                        }
-                        catch (TimeoutException)
-                        {
-                            if (state.AsyncState == SerialPort) ThreadPool.QueueUserWorkItem(port => Listen((SerialPort)port), state.AsyncState);
-                        }
-                        // Any other read error ends the reading of the port: the port is released,
-                        // so that IsConnected turns false and a new Connect can read again.
-                        catch (Exception)
-                        {
-                            if (state.AsyncState == SerialPort) Disconnect();
-                        }
-                    }, port);
+                            try
+                            {
+                                // The port comes from the async state, not from SerialPort, which
+                                // may have changed meanwhile.
+                                var p = state.AsyncState as SerialPort;
+                                var len = p.BaseStream.EndRead(state);
+                                // Copies only the bytes read, for example a 12-byte array when len
+                                // is 12, before the shared buffer is reused.
+                                ReportReceivedData(buffer.Take(len).ToArray());
+                                // The next read starts only after this copy, so one read at a time
+                                // uses buffer. No byte read (Mono, once the device has hung up)
+                                // ends the reading as a read error does. The next read is armed
+                                // through the pool's common queue: under Mono, BeginRead reads
+                                // synchronously on a pool thread, and armed from here it would go
+                                // on this thread's own queue, ahead of all other work, so that each
+                                // open port held a thread.
+                                if (p == SerialPort) { if (len > 0) ThreadPool.QueueUserWorkItem(_ => Listen(p)); else Disconnect(); }
+                            }
+                            catch (TimeoutException)
+                            {
+                                if (state.AsyncState == SerialPort) ThreadPool.QueueUserWorkItem(port => Listen((SerialPort)port), state.AsyncState);
+                            }
+                            // Any other read error ends the reading of the port: the port is
+                            // released, so that IsConnected turns false and a new Connect can read
+                            // again.
+                            catch (Exception)
+                            {
+                                if (state.AsyncState == SerialPort) Disconnect();
+                            }
+                        }, port);
             }
             catch (Exception) { }
         }

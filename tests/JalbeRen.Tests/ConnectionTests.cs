@@ -254,6 +254,54 @@ namespace JalbeRen.Tests
             }
         }
 
+        /// <summary>
+        /// A serial port whose far end keeps writing is let go while sockets are opened, one of
+        /// which may get the port's descriptor number: each socket must get its own bytes.
+        /// </summary>
+        [Fact]
+        public async Task Com_DisconnectLeavesTheDataOfLaterSocketsAlone()
+        {
+            var a = "/tmp/jalberen-chatty-tty";
+            File.Delete(a);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            using (var socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={a} \"system:while true; do echo x; sleep 0.01; done\"") { UseShellExecute = false }))
+            {
+                try
+                {
+                    for (int i = 0; i < 50 && !File.Exists(a); i++) await Task.Delay(100);
+                    var conn = new BelvaTecCOM();
+                    for (int round = 0; round < 20; round++)
+                    {
+                        Assert.True(await conn.Connect($"{a};9600;None;8;One", TimeSpan.FromSeconds(5)));
+                        await Task.Delay(50);
+                        var disconnect = Task.Run(() => conn.Disconnect(TimeSpan.FromSeconds(5)));
+                        for (int i = 0; i < 5 || !disconnect.IsCompleted; i++)
+                            using (var client = new TcpClient())
+                            {
+                                var accept = listener.AcceptTcpClientAsync();
+                                await client.ConnectAsync(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+                                using (var server = await accept)
+                                {
+                                    var sent = Ascii($"socket {round}.{i}\r\n");
+                                    await server.GetStream().WriteAsync(sent, 0, sent.Length);
+                                    var got = new byte[sent.Length];
+                                    var read = client.GetStream().ReadAsync(got, 0, got.Length);
+                                    Assert.Same(read, await Task.WhenAny(read, Task.Delay(2000)));
+                                    Assert.Equal(Text(sent), Text(got.Take(read.Result).ToArray()));
+                                }
+                            }
+                        Assert.True(await disconnect);
+                    }
+                }
+                finally
+                {
+                    if (!socat.HasExited) socat.Kill();
+                    listener.Stop();
+                }
+            }
+        }
+
         [Fact]
         public async Task WebSocket_CarriesTextBothWaysAndDisconnects()
         {

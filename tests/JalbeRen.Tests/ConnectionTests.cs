@@ -265,7 +265,7 @@ namespace JalbeRen.Tests
             File.Delete(a);
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            using (var socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={a} \"system:while true; do echo x; sleep 0.01; done\"") { UseShellExecute = false }))
+            using (var socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={a} \"system:while echo x; do sleep 0.01; done\"") { UseShellExecute = false }))
             {
                 try
                 {
@@ -296,7 +296,9 @@ namespace JalbeRen.Tests
                 }
                 finally
                 {
-                    if (!socat.HasExited) socat.Kill();
+                    socat.Kill();
+                    socat.WaitForExit();
+                    File.Delete(a);
                     listener.Stop();
                 }
             }

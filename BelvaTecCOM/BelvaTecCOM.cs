@@ -185,42 +185,44 @@ namespace BelvaTec
         {
             try
             {
-                // Checked and armed under the lock in which Disconnect clears SerialPort, so that
-                // Disconnect sees, and waits for, every read begun on the port that it closes.
-                lock (buffer)
-                    if (IsConnected)
-                        reading = port.BaseStream.BeginRead(buffer, 0, buffer.Length, (state) =>
-                        {
-                            try
+                if (IsConnected)
+                    // Checked again and armed under the lock in which Disconnect clears SerialPort,
+                    // so that Disconnect sees, and waits for, every read begun on the port that it
+                    // closes. IsConnected, which may raise a change notification, stays outside it.
+                    lock (buffer)
+                        if (port == SerialPort)
+                            reading = port.BaseStream.BeginRead(buffer, 0, buffer.Length, (state) =>
                             {
-                                // The port comes from the async state, not from SerialPort, which
-                                // may have changed meanwhile.
-                                var p = state.AsyncState as SerialPort;
-                                var len = p.BaseStream.EndRead(state);
-                                // Copies only the bytes read, for example a 12-byte array when len
-                                // is 12, before the shared buffer is reused.
-                                ReportReceivedData(buffer.Take(len).ToArray());
-                                // The next read starts only after this copy, so one read at a time
-                                // uses buffer. No byte read (Mono, once the device has hung up)
-                                // ends the reading as a read error does. The next read is armed
-                                // through the pool's common queue: under Mono, BeginRead reads
-                                // synchronously on a pool thread, and armed from here it would go
-                                // on this thread's own queue, ahead of all other work, so that each
-                                // open port held a thread.
-                                if (p == SerialPort) { if (len > 0) ThreadPool.QueueUserWorkItem(_ => Listen(p)); else Disconnect(); }
-                            }
-                            catch (TimeoutException)
-                            {
-                                if (state.AsyncState == SerialPort) ThreadPool.QueueUserWorkItem(port => Listen((SerialPort)port), state.AsyncState);
-                            }
-                            // Any other read error ends the reading of the port: the port is
-                            // released, so that IsConnected turns false and a new Connect can read
-                            // again.
-                            catch (Exception)
-                            {
-                                if (state.AsyncState == SerialPort) Disconnect();
-                            }
-                        }, port);
+                                try
+                                {
+                                    // The port comes from the async state, not from SerialPort,
+                                    // which may have changed meanwhile.
+                                    var p = state.AsyncState as SerialPort;
+                                    var len = p.BaseStream.EndRead(state);
+                                    // Copies only the bytes read, for example a 12-byte array when
+                                    // len is 12, before the shared buffer is reused.
+                                    ReportReceivedData(buffer.Take(len).ToArray());
+                                    // The next read starts only after this copy, so one read at a
+                                    // time uses buffer. No byte read (Mono, once the device has
+                                    // hung up) ends the reading as a read error does. The next read
+                                    // is armed through the pool's common queue: under Mono,
+                                    // BeginRead reads synchronously on a pool thread, and armed
+                                    // from here it would go on this thread's own queue, ahead of
+                                    // all other work, so that each open port held a thread.
+                                    if (p == SerialPort) { if (len > 0) ThreadPool.QueueUserWorkItem(_ => Listen(p)); else Disconnect(); }
+                                }
+                                catch (TimeoutException)
+                                {
+                                    if (state.AsyncState == SerialPort) ThreadPool.QueueUserWorkItem(port => Listen((SerialPort)port), state.AsyncState);
+                                }
+                                // Any other read error ends the reading of the port: the port is
+                                // released, so that IsConnected turns false and a new Connect can
+                                // read again.
+                                catch (Exception)
+                                {
+                                    if (state.AsyncState == SerialPort) Disconnect();
+                                }
+                            }, port);
             }
             catch (Exception) { }
         }
